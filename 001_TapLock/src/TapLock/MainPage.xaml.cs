@@ -6,7 +6,6 @@ using System.Windows.Navigation;
 using System.ComponentModel;
 using GalaSoft.MvvmLight.Messaging;
 using System;
-using Microsoft.Advertising.Mobile.Common;
 
 namespace TapLock
 {

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Devices.Sensors;
-using System.Windows.Media.Effects;
 using System.Windows;
 using System.IO.IsolatedStorage;
 using System.Windows.Controls;
@@ -17,12 +16,12 @@ namespace TapLock
 			add
 			{
 				MovementDetectedHandler += value;
-				sensor.CurrentValueChanged += new EventHandler<SensorReadingEventArgs<AccelerometerReading>>(sensor_CurrentValueChanged);
+				if (sensor != null) sensor.CurrentValueChanged += new EventHandler<SensorReadingEventArgs<AccelerometerReading>>(sensor_CurrentValueChanged);
 			}
 			remove
 			{
 				MovementDetectedHandler -= value;
-				sensor.CurrentValueChanged -= new EventHandler<SensorReadingEventArgs<AccelerometerReading>>(sensor_CurrentValueChanged);
+				if (sensor != null) sensor.CurrentValueChanged -= new EventHandler<SensorReadingEventArgs<AccelerometerReading>>(sensor_CurrentValueChanged);
 			}
 		}
 

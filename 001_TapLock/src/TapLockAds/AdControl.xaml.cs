@@ -5,9 +5,6 @@ using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using System.Threading;
 using System.Collections.Generic;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 
 namespace TapLock

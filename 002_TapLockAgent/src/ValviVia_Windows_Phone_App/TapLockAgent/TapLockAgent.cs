@@ -5,7 +5,6 @@ using Microsoft.Phone.Shell;
 using Microsoft.Phone.Marketplace;
 using Microsoft.Phone.BackgroundAudio;
 using System.Diagnostics;
-using Microsoft.Phone.Net.NetworkInformation;
 using System.Threading;
 
 namespace TapLock

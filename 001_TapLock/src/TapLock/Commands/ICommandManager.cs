@@ -1,0 +1,9 @@
+using System;
+
+namespace TapLock.Commands
+{
+	public interface ICommandManager
+	{
+		event EventHandler RequerySuggested;
+	}
+}
