@@ -30,7 +30,6 @@ namespace Microsoft.Phone.BackgroundAudio
 
 	public enum EnabledPlayerControls
 	{
-		None,
 		All
 	}
 

@@ -122,7 +122,6 @@ namespace System.Windows
 
 	public enum MessageBoxResult
 	{
-		None,
 		OK,
 		Cancel
 	}
