@@ -29,14 +29,15 @@ namespace GalaSoft.MvvmLight.Messaging
 
 		public static Messenger Default { get; } = new Messenger();
 
-		// One action for each recipient, token and message type: registering again replaces it
+		// Each registration is kept: registering again adds another action
 		public void Register<TMessage>(object recipient, object token, Action<TMessage> action)
 		{
-			lock (registrations)
-			{
-				registrations.RemoveAll(r => r.Item1 == recipient && Equals(r.Item2, token) && r.Item3 is Action<TMessage>);
-				registrations.Add(Tuple.Create(recipient, token, (Delegate)action));
-			}
+			lock (registrations) registrations.Add(Tuple.Create(recipient, token, (Delegate)action));
+		}
+
+		public void Unregister<TMessage>(object recipient, object token)
+		{
+			lock (registrations) registrations.RemoveAll(r => r.Item1 == recipient && Equals(r.Item2, token) && r.Item3 is Action<TMessage>);
 		}
 
 		public void Send<TMessage>(TMessage message, object token)

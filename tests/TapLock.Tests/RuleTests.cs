@@ -28,6 +28,12 @@ namespace TapLock.Tests
 				Accelerometer.Feed(new Vector3(0.7f, 0.2f, -0.95f));
 				Assert.Equal(1, moves);
 				sensor.Stop();
+				// started again, it still reports to the handler it had
+				sensor.Start(0.1);
+				Accelerometer.Feed(new Vector3(0, 0, -1));
+				Accelerometer.Feed(new Vector3(0.5f, 0.5f, -1));
+				Assert.Equal(2, moves);
+				sensor.Stop();
 			}
 		}
 

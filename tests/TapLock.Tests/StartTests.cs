@@ -73,12 +73,14 @@ namespace TapLock.Tests
 		public void AboutOpensTheAboutPageAndBackReturns()
 		{
 			using (var phone = new Phone())
-			{
-				phone.Send("tap About");
-				phone.WaitFor("AboutPage");
-				phone.Send("back");
-				phone.WaitFor("MainPage");
-			}
+				// twice: coming back loads MainPage again
+				for (var i = 0; i < 2; i++)
+				{
+					phone.Send("tap About");
+					phone.WaitFor("AboutPage");
+					phone.Send("back");
+					phone.WaitFor("MainPage");
+				}
 		}
 
 		[Fact]

@@ -57,6 +57,7 @@ namespace TapLock
             Communication.Statistics.FireAndForget("http://bit.ly/taplock11_home");
 
             // When the properties page sends a message to navigate to a new uri, invoke the Navigate() method.
+            Messenger.Default.Unregister<Uri>(this, "NavigationRequest");
             Messenger.Default.Register<Uri>(this, "NavigationRequest",
                 uri => this.Dispatcher.BeginInvoke(() => this.NavigationService.Navigate(uri)));
         }

@@ -83,6 +83,7 @@ namespace TapLock
 			if (sensor.State == SensorState.NotSupported)
 				throw new NotSupportedException("这个设备不支持运动传感器.");
 			this.lastReading = sensor.CurrentValue;
+			if (MovementDetectedHandler != null) sensor.CurrentValueChanged += new EventHandler<SensorReadingEventArgs<AccelerometerReading>>(sensor_CurrentValueChanged);
 			sensor.Start();
 		}
 		public void Stop()

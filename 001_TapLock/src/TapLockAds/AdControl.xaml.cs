@@ -29,6 +29,11 @@ namespace TapLock
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (adControls.Count > 0)
+            {
+                return;
+            }
+
             adControls.Add(MicrosoftAdControl1);
             adControls.Add(MicrosoftAdControl2);
             adControls.Add(MicrosoftAdControl3);

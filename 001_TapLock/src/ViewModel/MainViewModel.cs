@@ -299,6 +299,7 @@ namespace TapLock.ViewModel
 
         private void StopAlarm()
         {
+            BackgroundAudioPlayer.Instance.PlayStateChanged -= new EventHandler(PlayStateChanged);
             BackgroundAudioPlayer.Instance.Stop();
             StopMovementDetection();
             IsAlarm = false;
@@ -597,6 +598,7 @@ namespace TapLock.ViewModel
 
                         StreamResourceInfo resource = Application.GetResourceStream(new Uri(resourceName, UriKind.Relative));
 
+                        using (resource.Stream)
                         using (IsolatedStorageFileStream file = storage.CreateFile(fileName))
                         {
                             int bytesRead;

@@ -38,7 +38,7 @@ namespace TapLock.Communication
 			if (req == null)
 				return;
 
-			try { req.EndGetResponse(ar); } catch { ; }
+			try { req.EndGetResponse(ar).Close(); } catch { ; }
 		}
     }
 }
