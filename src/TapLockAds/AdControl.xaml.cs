@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using System.Threading;
-using System.Collections.Generic;
 
 
 namespace TapLock
