@@ -594,9 +594,7 @@ namespace TapLock.ViewModel
                 {
                     if (!storage.FileExists(fileName))
                     {
-                        string resourceName = fileName;
-
-                        StreamResourceInfo resource = Application.GetResourceStream(new Uri(resourceName, UriKind.Relative));
+                        StreamResourceInfo resource = Application.GetResourceStream(new Uri(fileName, UriKind.Relative));
 
                         using (resource.Stream)
                         using (IsolatedStorageFileStream file = storage.CreateFile(fileName))
