@@ -580,11 +580,11 @@ namespace TapLock.ViewModel
                     return "Off";
                 }
 
-                return actualSensitivity.ToString("F3");;
+                return actualSensitivity.ToString("F3");
             }
         }
 
-        #region sensitive
+        #region isolated storage
         private void CopyToIsolatedStorage()
         {
             using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
