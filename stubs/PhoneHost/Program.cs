@@ -40,7 +40,8 @@ namespace PhoneHost
 					// after what the action queued in its turn
 					dispatcher.BeginInvoke(() => dispatcher.BeginInvoke(Show));
 				}
-				dispatcher.BeginInvoke(() => PhoneApplicationService.Current.Close());
+				// after the last line's screen
+				dispatcher.BeginInvoke(() => dispatcher.BeginInvoke(() => PhoneApplicationService.Current.Close()));
 			}) { IsBackground = true }.Start();
 			try
 			{
